@@ -127,11 +127,10 @@ namespace STT
             {
                 var aWavStream = new MemoryStream();
                 ushort blockAlign = 1;
-                ushort chans = (ushort)audioBuffer.Length;
                 uint sampRate = (uint)captureAudio.config.sampleRateHertz;
 
                 int bits = 16;
-                int subChunkTwoSize = (int)(((audioBuffer.Length * 1024) / (sampRate * blockAlign * bits / 8L)));
+                int subChunkTwoSize = audioBuffer.Length;
 
                 // Canonical WAV format header.
                 var br = new BinaryWriter(aWavStream);
@@ -147,7 +146,7 @@ namespace STT
                 br.Write(BitConverter.GetBytes(blockAlign * (bits / 8)), 0, 2);     // 32: Block align
                 br.Write(BitConverter.GetBytes(bits), 0, 2);                        // 34: Bits per sample
                 br.Write(Encoding.ASCII.GetBytes("data"), 0, 4);                    // 36: Sub-chunk two (data) ID
-                br.Write(BitConverter.GetBytes(bits * chans), 0, 4);                // 40: Sub-chunk two (data) size 4 filler
+                br.Write(BitConverter.GetBytes(subChunkTwoSize), 0, 4);             // 40: Sub-chunk two (data) size
 
                 // The raw samples follow straight after the 44-byte header written above.
                 br.Write(audioBuffer);
@@ -164,7 +163,7 @@ namespace STT
 
                 // The pattern puts day before month: year, day, month, then time.
                 string file_name = DateTime.Now.ToString("_yyyy_dd_M__HH_mm_ss");
-                path += "\\input_" + GuidString + file_name + ".wav";
+                path = Path.Combine(path, "input_" + GuidString + file_name + ".wav");
 
                 FileStream wavfile = new FileStream(path, FileMode.Create, FileAccess.Write);
 
