@@ -6,7 +6,7 @@ using DB = MiteRix.MiteRix;
 
 public class MiteRixTests
 {
-    static void OpenWithNames(string file)
+    internal static void OpenWithNames(string file)
     {
         Assert.Equal(0, (int)Envelope(DB.SQLiteOpenDB(file))["status"]);
         DB.SQLiteExecuteSQL("DROP TABLE IF EXISTS t");
