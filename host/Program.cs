@@ -25,8 +25,9 @@ namespace Host
         [UnmanagedCallersOnly]
         private static void EventPreformAsync(int map, int event_type)
         {
-            Console.WriteLine("event " + event_type + ": " + JsonConvert.SerializeObject(Maps[map], Formatting.None));
-            Events.Add(Maps[map]);
+            ConcurrentDictionary<string, object> fired = Maps[map];
+            Console.WriteLine("event " + event_type + ": " + JsonConvert.SerializeObject(fired, Formatting.None));
+            Events.Add(fired);
         }
 
         [UnmanagedCallersOnly]
@@ -80,14 +81,15 @@ namespace Host
         {
             string[] call = line.Split(' ', 2);
             string[] name = call[0].Split('.', 2);
+            string methodName = name[name.Length - 1];
             Type part = name[0] switch
             {
                 "MiteRix" => typeof(MiteRix.MiteRix),
                 "STT" => typeof(STT.STT),
                 _ => throw new ArgumentException("Unknown class: " + name[0])
             };
-            MethodInfo method = part.GetMethod(name[name.Length - 1], BindingFlags.Public | BindingFlags.Static)
-                ?? throw new MissingMethodException(part.FullName, name[name.Length - 1]);
+            MethodInfo method = part.GetMethod(methodName, BindingFlags.Public | BindingFlags.Static)
+                ?? throw new MissingMethodException(part.FullName, methodName);
             object[] arguments = method.GetParameters().Length == 0 ? null : new object[] { call.Length > 1 ? call[1] : "" };
             return method.Invoke(null, arguments);
         }
