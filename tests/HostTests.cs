@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Host;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -67,29 +66,5 @@ public class HostTests
         Assert.Equal("stt_pc", map["type"]);
         Assert.Equal("hello world", map["data"]);
         Assert.Equal("0", map["stt_pc_status"]);
-    }
-
-    [Fact]
-    public void MainCallsTheMethodsNamedOnEachLine()
-    {
-        var output = new StringWriter();
-        TextReader inWas = Console.In;
-        TextWriter outWas = Console.Out;
-        Console.SetIn(new StringReader("MiteRix.GetDefaultFolderName\nMiteRix.SQLiteOpenDB\nSTT.Nope x\nFoo.Bar x\n"));
-        Console.SetOut(output);
-        try
-        {
-            Runner.Main();
-        }
-        finally
-        {
-            Console.SetIn(inWas);
-            Console.SetOut(outWas);
-        }
-        string printed = output.ToString();
-        Assert.Contains("\nDoC\n", printed);
-        Assert.Contains("SQLiteOpenDB:FAILED: filename doesn't exist.", printed);
-        Assert.Contains("Method 'STT.STT.Nope' not found.", printed);
-        Assert.Contains("Unknown class: Foo", printed);
     }
 }

@@ -13,12 +13,12 @@ public class STTTests
     public void RecognizesSpokenSentenceAndWritesDebugWav()
     {
         byte[] pcm = Speak("hello world");
-        DateTime before = DateTime.Now.AddSeconds(-1);
+        var folder = new DirectoryInfo(STT.STT.GetDocumentsPath());
+        var before = folder.GetFiles("input_*.wav").Select(f => f.Name).ToList();
 
         Assert.Equal("hello world", STT.STT.RecognizeSpeech(SpeechRequest(pcm, "en-US")));
 
-        var wav = new DirectoryInfo(STT.STT.GetDocumentsPath()).GetFiles("input_*.wav")
-            .Single(f => f.LastWriteTime >= before);
+        var wav = folder.GetFiles("input_*.wav").Single(f => !before.Contains(f.Name));
         byte[] header = File.ReadAllBytes(wav.FullName);
         Assert.Equal(44 + pcm.Length, header.Length);
         Assert.Equal(36 + pcm.Length, BitConverter.ToInt32(header, 4));
