@@ -44,6 +44,7 @@ public class HostTests
         var data = JObject.Parse((string)EventEnvelope(DB.SQLiteQuerySelectAsync("SELECT id, name FROM t ORDER BY id"))["data"]);
         Assert.Equal(3, (int)data["row_count"]);
         Assert.Equal("cy", (string)data["rows"][2]["name"]);
+        Assert.Equal(2, (int)EventEnvelope(DB.SQLiteQuerySelectAsync("SELECT id, name AS id FROM t"))["status"]);
     }
 
     [Fact]

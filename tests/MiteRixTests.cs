@@ -24,6 +24,7 @@ public class MiteRixTests
         Assert.Equal(0, (int)Envelope(DB.SQLiteCloseDBAsync())["status"]);
         Assert.Equal(2, (int)Envelope(DB.SQLiteCloseDBAsync())["status"]);
         Assert.Equal(2, (int)Envelope(DB.SQLiteOpenDB(""))["status"]);
+        Assert.Equal(2, (int)Envelope(DB.SQLiteOpenDB("no_folder/open.db"))["status"]);
     }
 
     [Fact]

@@ -118,8 +118,9 @@ namespace MiteRix {
 					Console.WriteLine ("SQLiteOpenDB: Open : " + fullDBPath);
 				}
 					
-				// The new connection replaces whatever dbCon held before, and every later call
-				// uses this one.
+				// The new connection replaces whatever dbCon held before, which is disposed first,
+				// and every later call uses this one.
+				if (dbCon != null) dbCon.Dispose ();
 				dbCon =  new SQLiteConnection("Data Source=" + fullDBPath);
 				dbCon.Open();
 
@@ -131,7 +132,7 @@ namespace MiteRix {
 					returnValue = DataHelper.FormatJsonData( DataHelper.ReturnState.Fail, "SQLiteOpenDB:FAILED:" , "");
 				}
 					
-			}catch(SQLiteException e){
+			}catch(Exception e){
 				Console.WriteLine("Exception caught " + e);
 				returnValue = DataHelper.FormatJsonData(DataHelper.ReturnState.Error, "SQLiteOpenDB:FAILED:" + e.ToString(), "");
 			}
@@ -205,16 +206,20 @@ namespace MiteRix {
 
 		public static async Task DoSQLiteExecuteSQLAsync(String sql, String guid) {
 			
+			// The connection open at the call is taken now, so a later close or reopen can't
+			// point this SQL at another database.
+			SQLiteConnection _con = dbCon;
 			bool _return = await Task.Run ( async () => 
 				{ 
-					using( SQLiteCommand cmd = new SQLiteCommand(sql, dbCon ) ){
+					using( SQLiteCommand cmd = new SQLiteCommand(sql, _con ) ){
 						bool succeeded = false;
 						try{
-							// The result is Success only if ExecuteNonQueryAsync completes. An
-							// SQLiteException turns into a Fail event for the same GUID.
+							// The result is Success only if ExecuteNonQueryAsync completes. Any
+							// exception, such as a closed connection, turns into a Fail event for
+							// the same GUID.
 							int _res = await cmd.ExecuteNonQueryAsync();
 							succeeded = true;
-						}catch( SQLiteException ){
+						}catch( Exception ){
 							succeeded = false;
 						}
 						return succeeded;
@@ -246,7 +251,9 @@ namespace MiteRix {
 			try{
 				
 				// The command and reader stay open in static fields until SQLiteQueryClose is
-				// called. The reader starts before the first row.
+				// called, as it is here first for a query left open. The reader starts before the
+				// first row.
+				SQLiteQueryClose ();
 				sqlCmd = dbCon.CreateCommand();
 				sqlCmd.CommandText = sql;
 				sqlReader = sqlCmd.ExecuteReader();
@@ -335,9 +342,12 @@ namespace MiteRix {
 			// This needs SQLiteQueryOpen to have run first, because it reuses that query's text.
 			// The query runs again on a new command from the first row, so the shared reader's
 			// position does not matter.
-			String _queryText = sqlCmd.CommandText;
-			String _jsonReturn = await Task.Run(async () =>{ 
-						using( SQLiteCommand cmd = new SQLiteCommand(_queryText, dbCon ) )
+			String _jsonReturn;
+			try{
+				String _queryText = sqlCmd.CommandText;
+				SQLiteConnection _con = dbCon;
+				_jsonReturn = await Task.Run(async () =>{ 
+						using( SQLiteCommand cmd = new SQLiteCommand(_queryText, _con ) )
 						using( DbDataReader reader = await cmd.ExecuteReaderAsync() ){
 							// An empty result still yields a Success event, but with an empty data
 							// string instead of JSON.
@@ -384,6 +394,12 @@ namespace MiteRix {
 							return jsonFinal;
 						}
 					});
+			}catch(Exception e){
+				// Without an open query, or on any failure of the query, the event carries Error.
+				Console.WriteLine("DoSQLiteQueryGetDataAsync - failed: " + e.Message);
+				GMSHelper.GMSGenerateAsyncEvent(guid, DataHelper.FormatJsonData(DataHelper.ReturnState.Error, guid, ""));
+				return;
+			}
 			Console.WriteLine("DoSQLiteQueryGetDataAsync - _jsonReturn : " + _jsonReturn);
 			String _jsonData = DataHelper.FormatJsonData(DataHelper.ReturnState.Success, guid,_jsonReturn);
 			GMSHelper.GMSGenerateAsyncEvent(guid, _jsonData);
@@ -500,8 +516,11 @@ namespace MiteRix {
 				Console.WriteLine ("DoSQLiteQuerySelectAsync - Connection is closed, do we want new one?");
 			}
 
-			String _jsonReturn = await Task.Run(async () =>{ 
-						using( SQLiteCommand cmd = new SQLiteCommand(sql, dbCon ) )
+			String _jsonReturn;
+			try{
+				SQLiteConnection _con = dbCon;
+				_jsonReturn = await Task.Run(async () =>{ 
+						using( SQLiteCommand cmd = new SQLiteCommand(sql, _con ) )
 						using( DbDataReader reader = await cmd.ExecuteReaderAsync() ){
 							// As in the other background query, no rows gives a Success event with
 							// an empty data string.
@@ -528,9 +547,8 @@ namespace MiteRix {
 								Hashtable _map = new Hashtable ();
 								//add this data to hashtable as col, data pairs
 								for (int i = 0; i < colNum; i++) {
-									// A duplicate column name throws here too, but inside the
-									// background task it stops the task instead of returning an
-									// Error.
+									// A duplicate column name throws here too, and the catch
+									// below sends an Error event.
 									_map.Add( reader.GetName(i), reader.GetValue(i));
 								}
 
@@ -556,6 +574,13 @@ namespace MiteRix {
 							return jsonData;
 						}
 					});
+			}catch(Exception e){
+				// A closed connection or a failing query gives an Error event, as SQLiteQuerySelect
+				// returns Error.
+				Console.WriteLine("DoSQLiteQuerySelectAsync - failed: " + e.Message);
+				GMSHelper.GMSGenerateAsyncEvent(guid, DataHelper.FormatJsonData(DataHelper.ReturnState.Error, guid, ""));
+				return;
+			}
 			String _jsonData = DataHelper.FormatJsonData(DataHelper.ReturnState.Success, guid,_jsonReturn);
 			GMSHelper.GMSGenerateAsyncEvent (guid, _jsonData);
 		}
