@@ -236,8 +236,8 @@ namespace STT
                 audioMemoryStream.Position = 0;
 
                 // languageCode must name a culture such as "en-US" with an installed recognizer,
-                // or this throws.
-                SpeechRecognitionEngine recognitionEngine = new SpeechRecognitionEngine(new CultureInfo(language));
+                // or this throws. The engine is disposed when this block is left.
+                using SpeechRecognitionEngine recognitionEngine = new SpeechRecognitionEngine(new CultureInfo(language));
 
                 SpeechAudioFormatInfo audioFormatInfo = new SpeechAudioFormatInfo(Convert.ToInt32(sampleRateString), AudioBitsPerSample.Sixteen, AudioChannel.Mono);
 

@@ -72,7 +72,7 @@ namespace System.Speech.Recognition
         public RecognitionResult Result { get; }
     }
 
-    public class SpeechRecognitionEngine
+    public class SpeechRecognitionEngine : IDisposable
     {
         private const string ModelFolder = "/usr/share/pocketsphinx/model";
         private readonly string modelPath;
@@ -104,6 +104,11 @@ namespace System.Speech.Recognition
         }
 
         public void LoadGrammar(Grammar grammar)
+        {
+        }
+
+        // Each Recognize call ends its own pocketsphinx process, so nothing is left to release.
+        public void Dispose()
         {
         }
 
