@@ -12,15 +12,15 @@ namespace MiteRix {
 		private const int EVENT_OTHER_SOCIAL = 75;
 		private static GmlEventPreformAsyncDelegate GmlEventPreformAsync;
 		private static GmlDsMapCreateDelegate GmlDsMapCreate;
-		private static GmlDsMapCreateDoubleDelegate GmlDsMapCreateDouble;
-		private static GmlDsMapCreateStringDelegate GmlDsMapCreateString;
+		private static GmlDsMapAddDoubleDelegate GmlDsMapAddDouble;
+		private static GmlDsMapAddStringDelegate GmlDsMapAddString;
 
 		private static String defaultFolderName = "DoC";
 
 		private delegate void GmlEventPreformAsyncDelegate(int map, int event_type);
 		private delegate int GmlDsMapCreateDelegate(int n);
-		private delegate bool GmlDsMapCreateDoubleDelegate(int map, string key, double value);
-		private delegate bool GmlDsMapCreateStringDelegate(int map, string key, string value);
+		private delegate bool GmlDsMapAddDoubleDelegate(int map, string key, double value);
+		private delegate bool GmlDsMapAddStringDelegate(int map, string key, string value);
 
 		/// <summary>
 		/// The four pointers are bound by position: async event trigger, map create, add number,
@@ -29,16 +29,16 @@ namespace MiteRix {
 		public unsafe static void RegisterCallbacksSQL(char* arg1, char* arg2, char* arg3, char* arg4) {
 			GmlEventPreformAsync = Marshal.GetDelegateForFunctionPointer<GmlEventPreformAsyncDelegate> (new IntPtr (arg1));
 			GmlDsMapCreate = Marshal.GetDelegateForFunctionPointer<GmlDsMapCreateDelegate> (new IntPtr (arg2));
-			GmlDsMapCreateDouble = Marshal.GetDelegateForFunctionPointer<GmlDsMapCreateDoubleDelegate> (new IntPtr (arg3));
-			GmlDsMapCreateString = Marshal.GetDelegateForFunctionPointer<GmlDsMapCreateStringDelegate> (new IntPtr (arg4));
+			GmlDsMapAddDouble = Marshal.GetDelegateForFunctionPointer<GmlDsMapAddDoubleDelegate> (new IntPtr (arg3));
+			GmlDsMapAddString = Marshal.GetDelegateForFunctionPointer<GmlDsMapAddStringDelegate> (new IntPtr (arg4));
 
 			Console.WriteLine ("DLL MiteRix RegisterCallbacks");
 		}
 
 		public static void GMSGenerateAsyncEvent(String guid, String jsonData) {
 			int map = GmlDsMapCreate.Invoke (0);
-			GmlDsMapCreateString.Invoke (map, "id", guid);
-			GmlDsMapCreateString.Invoke (map, "data", jsonData);
+			GmlDsMapAddString.Invoke (map, "id", guid);
+			GmlDsMapAddString.Invoke (map, "data", jsonData);
 			GmlEventPreformAsync.Invoke (map, EVENT_OTHER_SOCIAL);
 		}
 

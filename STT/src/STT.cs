@@ -93,8 +93,8 @@ namespace STT
         private const int EVENT_OTHER_SOCIAL = 75;
         private static GmlEventPreformAsyncDelegate GmlEventPreformAsync;
         private static GmlDsMapCreateDelegate GmlDsMapCreate;
-        private static GmlDsMapCreateDoubleDelegate GmlDsMapCreateDouble;
-        private static GmlDsMapCreateStringDelegate GmlDsMapCreateString;
+        private static GmlDsMapAddDoubleDelegate GmlDsMapAddDouble;
+        private static GmlDsMapAddStringDelegate GmlDsMapAddString;
 
 
         /// <summary>
@@ -106,8 +106,8 @@ namespace STT
         {
             GmlEventPreformAsync = Marshal.GetDelegateForFunctionPointer<GmlEventPreformAsyncDelegate>(new IntPtr(arg1));
             GmlDsMapCreate = Marshal.GetDelegateForFunctionPointer<GmlDsMapCreateDelegate>(new IntPtr(arg2));
-            GmlDsMapCreateDouble = Marshal.GetDelegateForFunctionPointer<GmlDsMapCreateDoubleDelegate>(new IntPtr(arg3));
-            GmlDsMapCreateString = Marshal.GetDelegateForFunctionPointer<GmlDsMapCreateStringDelegate>(new IntPtr(arg4));
+            GmlDsMapAddDouble = Marshal.GetDelegateForFunctionPointer<GmlDsMapAddDoubleDelegate>(new IntPtr(arg3));
+            GmlDsMapAddString = Marshal.GetDelegateForFunctionPointer<GmlDsMapAddStringDelegate>(new IntPtr(arg4));
 
             Console.WriteLine("DLL STT RegisterCallbacks");
             return 0;
@@ -126,7 +126,7 @@ namespace STT
             try
             {
                 var aWavStream = new MemoryStream();
-                ushort blockAlign = 1;
+                ushort channels = 1;
                 uint sampRate = (uint)captureAudio.config.sampleRateHertz;
 
                 int bits = 16;
@@ -139,11 +139,11 @@ namespace STT
                 br.Write(Encoding.ASCII.GetBytes("WAVEfmt "));                      // 08: WAVEfmt 
                 br.Write(BitConverter.GetBytes(16), 0, 4);                          // 16: Sub-chunk size, 16 for PCM
                 br.Write((ushort)1); //lets do wave_format_pcm its more standard       // 20: AudioFormat, 1 for PCM
-                br.Write(BitConverter.GetBytes(blockAlign), 0, 2); //mono                // 22: Num channels
+                br.Write(BitConverter.GetBytes(channels), 0, 2); //mono                  // 22: Num channels
                 br.Write(BitConverter.GetBytes(sampRate), 0, 4);                    // 24: Sample rate
-                br.Write(BitConverter.GetBytes(sampRate * blockAlign * (bits / 8))  // 28: Byte rate 
+                br.Write(BitConverter.GetBytes(sampRate * channels * (bits / 8))    // 28: Byte rate 
                             , 0, 4);
-                br.Write(BitConverter.GetBytes(blockAlign * (bits / 8)), 0, 2);     // 32: Block align
+                br.Write(BitConverter.GetBytes(channels * (bits / 8)), 0, 2);       // 32: Block align
                 br.Write(BitConverter.GetBytes(bits), 0, 2);                        // 34: Bits per sample
                 br.Write(Encoding.ASCII.GetBytes("data"), 0, 4);                    // 36: Sub-chunk two (data) ID
                 br.Write(BitConverter.GetBytes(subChunkTwoSize), 0, 4);             // 40: Sub-chunk two (data) size
@@ -285,8 +285,8 @@ namespace STT
 
         private delegate void GmlEventPreformAsyncDelegate(int map, int event_type);
         private delegate int GmlDsMapCreateDelegate(int n);
-        private delegate bool GmlDsMapCreateDoubleDelegate(int map, string key, double value);
-        private delegate bool GmlDsMapCreateStringDelegate(int map, string key, string value);
+        private delegate bool GmlDsMapAddDoubleDelegate(int map, string key, double value);
+        private delegate bool GmlDsMapAddStringDelegate(int map, string key, string value);
 
         public static string RecognizeSpeechAsync(string data)
         {
@@ -311,25 +311,25 @@ namespace STT
                     // are added to before the event is fired.
                     int map = GmlDsMapCreate.Invoke(0);
 
-                    GmlDsMapCreateString.Invoke(
+                    GmlDsMapAddString.Invoke(
                         map,
                         "type",
                         "stt_pc"
                     );
 
-                    GmlDsMapCreateString.Invoke(
+                    GmlDsMapAddString.Invoke(
                         map,
                         "id",
                         unique_id_value_for_call
                     );
 
-                    GmlDsMapCreateString.Invoke(
+                    GmlDsMapAddString.Invoke(
                         map,
                         "data",
                         result_from_speech
                     );
 
-                    GmlDsMapCreateString.Invoke(
+                    GmlDsMapAddString.Invoke(
                         map,
                         "stt_pc_status",
                         "0"
