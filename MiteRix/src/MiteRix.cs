@@ -88,7 +88,7 @@ namespace MiteRix {
 		/// </summary>
 		public unsafe static double RegisterCallbacksSQL(char* arg1, char* arg2, char* arg3, char* arg4) {
 			GMSHelper.RegisterCallbacksSQL (arg1, arg2, arg3, arg4);
-			return (double)0.0;
+			return 0.0;
 		}
 
 		public static String SQLiteOpenDB(String filename) 
@@ -100,8 +100,7 @@ namespace MiteRix {
 			String returnValue = "";
 
 			if (filename == null || filename == "") {
-				returnValue = DataHelper.FormatJsonData( DataHelper.ReturnState.Error, "SQLiteOpenDB:FAILED: filename doesn't exist." , "");
-				return returnValue;
+				return DataHelper.FormatJsonData( DataHelper.ReturnState.Error, "SQLiteOpenDB:FAILED: filename doesn't exist." , "");
 			}
 
 			// The filename is taken as relative to the documents folder. An absolute filename
@@ -217,7 +216,7 @@ namespace MiteRix {
 							// The result is Success only if ExecuteNonQueryAsync completes. Any
 							// exception, such as a closed connection, turns into a Fail event for
 							// the same GUID.
-							int _res = await cmd.ExecuteNonQueryAsync();
+							await cmd.ExecuteNonQueryAsync();
 							succeeded = true;
 						}catch( Exception ){
 							succeeded = false;
@@ -389,9 +388,8 @@ namespace MiteRix {
 							//count number of rows.
 							mainMap.Add ("row_count", counter);
 							//Convert the map to json string
-							String jsonFinal = JsonConvert.SerializeObject(mainMap, Formatting.None);
 							//return json, this will be converted to  data assosiative array on GML side, then sent to user via generated event.
-							return jsonFinal;
+							return JsonConvert.SerializeObject(mainMap, Formatting.None);
 						}
 					});
 			}catch(Exception e){
@@ -567,11 +565,8 @@ namespace MiteRix {
 							//and finaly column names, as its usefull for GML to set it up with new structures.
 							String colNames = DataHelper.GetColumnNames (reader, colNum);
 							data.Add ("column_names", colNames);
-							//convert map to json string
-							String jsonData = JsonConvert.SerializeObject( data );
-
-							//return
-							return jsonData;
+							//convert map to json string and return it
+							return JsonConvert.SerializeObject( data );
 						}
 					});
 			}catch(Exception e){
@@ -598,13 +593,11 @@ namespace MiteRix {
 				using (var cmd = dbCon.CreateCommand ()) {
 					cmd.CommandText = sql;
 					using (var reader = cmd.ExecuteReader ()) {
-						int _counter = 0;
 						List<Hashtable> rowList = new List<Hashtable> ();
 						while (reader.Read ()) {
 							Hashtable _map = new Hashtable ();
 							_map.Add ("name", reader.GetValue (0));
 							rowList.Add(_map);
-							_counter++;
 						}
 						Hashtable data = new Hashtable ();
 						data.Add ("rows", rowList);

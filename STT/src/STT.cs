@@ -70,14 +70,14 @@ namespace STT
         {
             // If max equals min, this divides by zero, giving infinity or NaN. For example,
             // Normalize(5, 0, 10) = 0.5.
-            double normalized = (value - min) / (max - min); return normalized;
+            return (value - min) / (max - min);
         }
 
         // Denormalize Normal < = > 0-1
         public static double Denormalize(double value, double min, double max)
         {
             // This is the inverse of Normalize. For example, Denormalize(0.5, 100, 200) = 150.
-            double normal = ((value * (max - min)) + min); return normal;
+            return (value * (max - min)) + min;
         }
 
         // Normalize To Scale 
@@ -135,7 +135,7 @@ namespace STT
                 // Canonical WAV format header.
                 var br = new BinaryWriter(aWavStream);
                 br.Write(Encoding.ASCII.GetBytes("RIFF"));                          // 00: RIFF
-                br.Write((Int32)(36 + subChunkTwoSize));                            // 04: Size
+                br.Write(36 + subChunkTwoSize);                                     // 04: Size
                 br.Write(Encoding.ASCII.GetBytes("WAVEfmt "));                      // 08: WAVEfmt 
                 br.Write(BitConverter.GetBytes(16), 0, 4);                          // 16: Sub-chunk size, 16 for PCM
                 br.Write((ushort)1); //lets do wave_format_pcm its more standard       // 20: AudioFormat, 1 for PCM
@@ -181,7 +181,7 @@ namespace STT
             {
                 Console.WriteLine("Failed to create file for debuging purposes.");
                 Console.WriteLine("********************************************");
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
                 Console.WriteLine("********************************************");
             }
         }
@@ -223,7 +223,7 @@ namespace STT
                 audioData = captureAudio.audio.content;
 
                 // The decoded bytes are taken as raw 16-bit mono PCM at sampleRateHertz, as the
-                // format passed to the engine at 218 states.
+                // format passed to the engine below states.
                 byte[] audioBuffer = Convert.FromBase64String(audioData);
                 // Create debug file:
                 CreateFile(audioBuffer, captureAudio);
@@ -260,7 +260,7 @@ namespace STT
             catch (Exception ex)
             {
                 Console.WriteLine("********************************************");
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
                 Console.WriteLine("********************************************");
                 // Any failure, including a null field in the JSON or nothing recognized, ends up
                 // here. The caller gets this fixed text, not null, and the async path forwards it
@@ -271,13 +271,10 @@ namespace STT
 
         private static void SpeechHypothesizing(object sender, SpeechHypothesizedEventArgs e)
         {
-            string heard = e.Result.Text;
         }
 
         private static void SpeechRecognized(object sender, SpeechRecognizedEventArgs e)
         {
-            string heard = e.Result.Text;
-
             Console.WriteLine("********************************************");
             Console.WriteLine("DLL STT I heard you say: " + e.Result.Text);
             Console.WriteLine("********************************************");
