@@ -94,8 +94,8 @@ namespace MiteRix {
 		public static String SQLiteOpenDB(String filename) 
 		{
 			
-			String pathSome = GMSHelper.GetDocumentsPath ();
-			Console.WriteLine ("pathSome:" + pathSome);
+			String documentsPath = GMSHelper.GetDocumentsPath ();
+			Console.WriteLine ("pathSome:" + documentsPath);
 
 			String returnValue = "";
 
