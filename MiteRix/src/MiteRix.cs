@@ -105,7 +105,7 @@ namespace MiteRix {
 
 			// The filename is taken as relative to the documents folder. An absolute filename
 			// would replace the folder, because that is how Path.Combine works.
-			String fullDBPath = Path.Combine ( GMSHelper.GetDocumentsPath(), filename);
+			String fullDBPath = Path.Combine ( documentsPath, filename);
 			try{  
 
 				if (File.Exists (fullDBPath) == false) {
